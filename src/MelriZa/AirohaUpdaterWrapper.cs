@@ -127,9 +127,68 @@ namespace MelriZa
         UNKNOWN = 16
     };
 
+    /// <summary>
+    /// How the SDK reaches the device: the dongle over USB, the headset through the dongle.
+    /// </summary>
+    public enum AirohaConnType
+    {
+        AIR_AGENT_BY_BLE_BR_DUAL = 0,
+        AIR_MANAGER_BY_USB = 2
+    };
+
+    public enum AirohaRoleType
+    {
+        CONNID_TYPE_SP = 0
+    };
+
+    /// <summary>
+    /// Message IDs of the Result reports of the Ex API; the stand-in SDK in stubs/ uses the same
+    /// numbers.
+    /// </summary>
+    public enum AIROHA_EVENT
+    {
+        EVT_AIROHA_MODULE_FOUND = 1,
+        EVT_FW_VERSION = 2,
+        EVT_COMMON_FW_VERSION = 3,
+        EVT_DFU_PROGRESS = 4,
+        EVT_SECURITY_INFO = 5,
+        EVT_POLICY_INFO = 6
+    };
+
+    /// <summary>
+    /// Status codes of the Result reports of the Ex API; the stand-in SDK in stubs/ uses the same
+    /// numbers.
+    /// </summary>
+    public enum AIROHA_STATUS
+    {
+        AIROHA_STATUS_SUCCESS = 0,
+        AIROHA_STATUS_TIMEOUT = 1,
+        AIROHA_STATUS_IO_ERROR = 2,
+        AIROHA_STATUS_TARGET_INVALID = 3,
+        AIROHA_STATUS_DFU_UPDATING = 4,
+        AIROHA_STATUS_DFU_COMPLETED = 5,
+        AIROHA_STATUS_DFU_NEW_FW_NEEDED = 6,
+        AIROHA_STATUS_DFU_SAME_FW_VERSION = 7,
+        AIROHA_STATUS_DFU_INVALID_FW_VERSION = 8,
+        AIROHA_STATUS_DFU_INVALID_FW_LEN = 9
+    };
+
     #endregion
 
     #region Data_Structures
+    /// <summary>
+    /// One SDK report as queued by the result callbacks for the message thread.
+    /// </summary>
+    public class AirohaMessage
+    {
+        public int statusCode;
+        public int msgID;
+        public double extra1;
+        public double extra2;
+        public byte[] extra3;
+        public byte[] data3_raw;
+    }
+
     /// <summary>
     /// The layout must match the native struct byte for byte: two ints, two doubles, then a
     /// 512-byte inline buffer.

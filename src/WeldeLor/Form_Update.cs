@@ -1493,15 +1493,15 @@ namespace WeldeLor
 
         void Log_Output(int log_level, string log_text)
         {
-            if (log_level == (int)LogLevel.LEVEL_INFO)
+            if (log_level == (int)LOG_LEVEL.LOG_INFO)
             {
                 gLog.Info(log_text);
             }
-            else if (log_level == (int)LogLevel.LEVEL_ERROR)
+            else if (log_level == (int)LOG_LEVEL.LOG_ERROR)
             {
                 gLog.Debug(log_text);
             }
-            else if (log_level == (int)LogLevel.LEVEL_DEBUG)
+            else if (log_level == (int)LOG_LEVEL.LOG_DEBUG)
             {
                 gLog.Error(log_text);
             }
