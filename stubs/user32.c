@@ -146,6 +146,10 @@ static void *watch_thread(void *argument)
 
     for (;;)
     {
+        usleep(200000);
+
+        /* The round trip brings in the window's DestroyNotify before anything is posted to it. */
+        XSync(display, False);
         while (XPending(display))
         {
             XNextEvent(display, &event);
@@ -156,7 +160,6 @@ static void *watch_thread(void *argument)
                 return NULL;
             }
         }
-        usleep(200000);
 
         now_count = scan(watch->folder, now);
         for (int i = 0; i < now_count; i++)
