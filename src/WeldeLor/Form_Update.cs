@@ -819,7 +819,8 @@ namespace WeldeLor
                             };
                         });
                     }
-                    catch (Exception sDll)
+                    // The abort from stopMsgThread stops the pump; it is no failure of the update.
+                    catch (Exception sDll) when (!(sDll is ThreadAbortException))
                     {
                         Console.WriteLine(sDll.Message);
                         OnRetry();
