@@ -48,10 +48,28 @@ namespace Tests
                 wizard.Click("buttonNext");
                 wizard.WaitFor(() => wizard.Control<Button>("buttonNext").Enabled, "the headset's version");
                 Assert.Equal(ResourceStr.headsetversion + " 1.0.0", wizard.Text("label_cur_ver"));
+                Assert.True(wizard.OnUi(() => wizard.Control<Label>("labelPromptMessage").Visible));
+                Assert.Equal(ResourceStr.headsetupdaterequire, wizard.Text("labelPromptMessage"));
 
                 wizard.Click("buttonNext");
                 wizard.WaitFor(() => Common.updateInfo.updating_stage == 3, "the headset to be done");
                 Assert.Equal("v" + Common.updateInfo.headset_target_version, wizard.Version(Wizard.Headset));
+
+                wizard.Click("buttonNext");
+                Assert.Equal(PageIndex.FormCongratulation, wizard.Closed());
+            }
+        }
+
+        [Fact]
+        public void HeadsetAtItsTargetLeadsToTheCongratulations()
+        {
+            using (var wizard = new Wizard("v1.2.0", "v1.3.0"))
+            {
+                wizard.WaitFor(() => Common.updateInfo.updating_stage == 1, "the dongle's version");
+                wizard.Click("buttonNext");
+                wizard.WaitFor(() => Common.updateInfo.updating_stage == 3, "the headset's version");
+                Assert.True(wizard.OnUi(() => wizard.Control<Label>("labelPromptMessage").Visible));
+                Assert.Equal(ResourceStr.headsetalreadyupdate, wizard.Text("labelPromptMessage"));
 
                 wizard.Click("buttonNext");
                 Assert.Equal(PageIndex.FormCongratulation, wizard.Closed());

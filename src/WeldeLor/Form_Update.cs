@@ -943,6 +943,11 @@ namespace WeldeLor
                         labelPrompt1.ForeColor = Common.greendarktheme;
                         labelPromptMessage.ForeColor = Common.lightgray;
 
+                        buttonNext.Enabled = true;
+                        buttonNext.Text = Localization.ResourceStr.next;
+                        buttonNext.ForeColor = Common.btnfontcolor;
+                        buttonNext.BackgroundImage = Properties.Resources.button_update_normal;
+
                         // Stage 3 means the headset is done; Next then leads to the congratulation
                         // page.
                         Common.updateInfo.updating_stage = 3;
@@ -958,6 +963,7 @@ namespace WeldeLor
 
                         label_target_ver.ForeColor = Common.greendarktheme;
                         labelPromptMessage.Text = Localization.ResourceStr.headsetupdaterequire;
+                        labelPromptMessage.Visible = true;
 
                         buttonNext.Enabled = true;
                         buttonNext.BackgroundImage = Properties.Resources.button_update_normal;
