@@ -2,8 +2,10 @@
  * Stand-in for the vendor's AirohaHidCoreLib.dll, the SDK that reads and updates the firmware of
  * the USB dongle and, through it, of the headset. It drives the simulated devices of
  * stubdevices.h: one session at a time, whose thread reports through the session's result
- * callback; a transfer reads the image's package information and a completed update writes the
- * image's version into the device file. Only the exports that the updater calls.
+ * callback; a transfer reads the image's package information, sends no data to a device that
+ * already holds the image (a second line of its file names that version) and then starts the
+ * ping task, and a completed update writes the image's version into the device file. Only the
+ * exports that the updater calls.
  */
 #include "stubdevices.h"
 #include <errno.h>
@@ -11,7 +13,14 @@
 #include <time.h>
 
 /* The numbers of MelriZa's AIROHA_EVENT and AIROHA_STATUS. */
-enum { EVT_AIROHA_MODULE_FOUND = 1, EVT_FW_VERSION = 2, EVT_COMMON_FW_VERSION = 3, EVT_DFU_PROGRESS = 4 };
+enum
+{
+    EVT_AIROHA_MODULE_FOUND = 1,
+    EVT_FW_VERSION = 2,
+    EVT_COMMON_FW_VERSION = 3,
+    EVT_DFU_PROGRESS = 4,
+    EVT_POLICY_INFO = 6
+};
 enum
 {
     STATUS_SUCCESS = 0,
@@ -104,7 +113,9 @@ static int pause_ms(int ms)
     return !session.stopping;
 }
 
-static int read_device_version(char *version, size_t size)
+/* Reads a line of the device file: 1, the version it reports; 2, the version of an image it
+ * holds, received but not applied. */
+static int read_device_line(int line, char *text, size_t size)
 {
     char path[4096];
     FILE *file;
@@ -112,9 +123,12 @@ static int read_device_version(char *version, size_t size)
 
     if (device_path(path, sizeof path, session.vid, session.pid) && (file = fopen(path, "r")) != NULL)
     {
-        ok = fgets(version, (int)size, file) != NULL;
+        do
+            ok = fgets(text, (int)size, file) != NULL;
+        while (ok && --line > 0);
         fclose(file);
-        version[strcspn(version, "\r\n")] = '\0';
+        if (ok)
+            text[strcspn(text, "\r\n")] = '\0';
     }
     return ok;
 }
@@ -139,27 +153,33 @@ static int read_image_version(void)
         strspn(session.image_version, "0123456789.") == strlen(session.image_version);
 }
 
+/* Sends the image, unless the device already holds it, then starts the ping task. */
 static void transfer(void)
 {
     char text[8];
+    char held[256];
 
     if (!read_image_version())
     {
         report(EVT_DFU_PROGRESS, STATUS_DFU_INVALID_FW_VERSION, "");
         return;
     }
-    for (int percent = 10; percent <= 100; percent += 10)
+    if (!read_device_line(2, held, sizeof held) || strcmp(held, session.image_version) != 0)
     {
-        if (!pause_ms(150))
-            return;
-        if (!device_present(session.vid, session.pid))
+        for (int percent = 10; percent <= 100; percent += 10)
         {
-            report(EVT_DFU_PROGRESS, STATUS_DFU_INVALID_FW_LEN, "");
-            return;
+            if (!pause_ms(150))
+                return;
+            if (!device_present(session.vid, session.pid))
+            {
+                report(EVT_DFU_PROGRESS, STATUS_DFU_INVALID_FW_LEN, "");
+                return;
+            }
+            snprintf(text, sizeof text, "%d", percent);
+            report(EVT_DFU_PROGRESS, STATUS_DFU_UPDATING, text);
         }
-        snprintf(text, sizeof text, "%d", percent);
-        report(EVT_DFU_PROGRESS, STATUS_DFU_UPDATING, text);
     }
+    report(EVT_POLICY_INFO, STATUS_SUCCESS, "start task FotaPingTask");
 }
 
 /* The device reboots into the new firmware; an unplugged one never comes back. */
@@ -198,7 +218,7 @@ static void *session_thread(void *unused)
                 report(EVT_AIROHA_MODULE_FOUND, STATUS_SUCCESS, "");
             break;
         case JOB_INFO:
-            if (read_device_version(version, sizeof version))
+            if (read_device_line(1, version, sizeof version))
                 report(session.usb ? EVT_FW_VERSION : EVT_COMMON_FW_VERSION, STATUS_SUCCESS, version);
             else
                 report(session.usb ? EVT_FW_VERSION : EVT_COMMON_FW_VERSION, STATUS_IO_ERROR, "");

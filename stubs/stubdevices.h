@@ -2,7 +2,8 @@
  * Shared by the stand-ins in stubs/: the simulated devices and machine state live in the folder
  * that the environment variable STUB_DEVICES names (no folder: no devices). A file <VID>_<PID>
  * there, spelled as in the firmware resource file (e.g. 1A2B_0D01), is a plugged-in device and
- * holds the version text that it reports (e.g. v1.0.0); deleting it unplugs the device.
+ * holds the version text that it reports (e.g. v1.0.0), and on a second line the version of an
+ * image that it holds, received but not applied; deleting it unplugs the device.
  */
 #ifndef STUBDEVICES_H
 #define STUBDEVICES_H

@@ -38,6 +38,19 @@ namespace Tests
         }
 
         [Fact]
+        public void DongleThatHoldsTheImageAlreadyIsUpdatedWithoutProgress()
+        {
+            using (var wizard = new Wizard("v1.0.0\n" + Common.updateInfo.dongle_target_version))
+            {
+                wizard.WaitFor(() => DongleNeedsUpdate(wizard), "the dongle's version");
+
+                wizard.Click("buttonNext");
+                wizard.WaitFor(() => Common.updateInfo.updating_stage == 1, "the dongle to be done");
+                Assert.Equal("v" + Common.updateInfo.dongle_target_version, wizard.Version(Wizard.Dongle));
+            }
+        }
+
+        [Fact]
         public void DongleAtItsTargetLeadsToTheHeadsetUpdate()
         {
             using (var wizard = new Wizard("v1.2.0", "v1.0.0"))

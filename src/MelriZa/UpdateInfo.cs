@@ -104,13 +104,16 @@ namespace MelriZa
         /// </summary>
         public bool ParseFWFile(string fw_path, string file_size, string fw_sector)
         {
+            FileStream fs = null;
+            BinaryWriter bw = null;
+            ResourceSet fw_rs = null;
             try
             {
                 // FileMode.Create truncates any existing file at this path, so a leftover image
                 // from an earlier run is replaced.
-                FileStream fs = new FileStream(fw_path, FileMode.Create);
-                BinaryWriter bw = new BinaryWriter(fs);
-                ResourceSet fw_rs = new ResourceSet(Common.resfile);
+                fs = new FileStream(fw_path, FileMode.Create);
+                bw = new BinaryWriter(fs);
+                fw_rs = new ResourceSet(Common.resfile);
                 Int64 fw_size = Convert.ToInt64(fw_rs.GetObject(file_size));
                 Int64 written_size = 0;
                 int count = 0;
@@ -135,9 +138,11 @@ namespace MelriZa
             }
             catch (Exception e)
             {
-                // On failure the streams stay open until collected, and a partial file may remain
-                // at fw_path.
+                // On failure the streams are closed, and a partial file may remain at fw_path.
                 Console.WriteLine(e.Message);
+                bw?.Close();
+                fs?.Close();
+                fw_rs?.Close();
                 return false;
             }
         }

@@ -485,7 +485,10 @@ namespace WeldeLor
         {
             stopMsgThread();
 
-            msgQueue.Clear();
+            lock (mLock)
+            {
+                msgQueue.Clear();
+            }
 
             isRunning = true;
             mMsgProcessThread = new Thread(FWUpdateResult);
@@ -582,6 +585,8 @@ namespace WeldeLor
                                             ResetDevUI(false, true);
                                             ApplyNewFirmwareEx(headset_conn_handle, 20);
                                         }
+
+                                        isApplyNewFw = true;
 
                                         // The timeout watcher is started only once; a second
                                         // trigger while it runs is ignored.
@@ -1391,6 +1396,18 @@ namespace WeldeLor
         }
 
         /// <summary>
+        /// A firmware file that could not be written, or a transfer that could not be started,
+        /// offers a retry.
+        /// </summary>
+        private void backgroundWorker_update_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null || !(bool)e.Result)
+            {
+                OnRetry();
+            }
+        }
+
+        /// <summary>
         /// Runs while new firmware is applied. Every 35 seconds without completion it shows a
         /// timeout message and tries to reconnect; after three timeouts it offers a retry. It stops
         /// as soon as isApplyNewFw is cleared.
@@ -1398,6 +1415,7 @@ namespace WeldeLor
         private void backgroundWorker_reconnect_timeout_DoWork(object sender, DoWorkEventArgs e)
         {
             var timeout = DateTime.Now;
+            reconnretry = 0;
             while (reconnretry < 3)
             {
                 if (!isApplyNewFw)
@@ -1472,7 +1490,7 @@ namespace WeldeLor
                                     // headset 200 ms.
                                     Thread.Sleep(2000);
 
-                                    InitializeDongle();
+                                    IsDongleConnected();
                                 }
                             }
                             else if (Common.updateInfo.updating_stage == 2 && isHsConn)
@@ -1485,7 +1503,7 @@ namespace WeldeLor
 
                                     Thread.Sleep(200);
 
-                                    InitializeHeadset();
+                                    IsHeadsetConnected();
                                 }
                             }
                             else
@@ -1506,11 +1524,11 @@ namespace WeldeLor
             }
             else if (log_level == (int)LOG_LEVEL.LOG_ERROR)
             {
-                gLog.Debug(log_text);
+                gLog.Error(log_text);
             }
             else if (log_level == (int)LOG_LEVEL.LOG_DEBUG)
             {
-                gLog.Error(log_text);
+                gLog.Debug(log_text);
             }
         }
 
@@ -1726,6 +1744,7 @@ namespace WeldeLor
             // backgroundWorker_update
             // 
             backgroundWorker_update.DoWork += backgroundWorker_update_DoWork;
+            backgroundWorker_update.RunWorkerCompleted += backgroundWorker_update_RunWorkerCompleted;
             // 
             // backgroundWorker_reconnect_timeout
             // 
