@@ -16,7 +16,7 @@ namespace WeldeLor
         Point lastPoint;
         readonly DeviceListener deviceListener = new DeviceListener();
         Common.VidPid dgVidPid, hsVidPid;
-        SDK_ApiResultCallback render;
+        SDK_ApiResultCallback resultCallback;
         INIT_PARAM init_dongle_param, init_headset_param;
         bool isDongleRead = false;            // should read dongle device information
         bool isHeadsetRead = false;           // should read headset device information
@@ -285,7 +285,7 @@ namespace WeldeLor
         {
             try
             {
-                render = updateDongleResult;
+                resultCallback = updateDongleResult;
 
                 // VID and PID are kept as hex text; "1A2B" parses to 0x1A2B = 6699.
                 ushort VID = Convert.ToUInt16(Common.updateInfo.dongle_VID, 16);
@@ -298,7 +298,7 @@ namespace WeldeLor
                     conn_dev_type = (byte)AirohaConnType.AIR_MANAGER_BY_USB,        // 2 , dongle
                     target_dev_type = (byte)AirohaRoleType.CONNID_TYPE_SP,          // 0
                     log_cb = null,
-                    result_cb = render
+                    result_cb = resultCallback
                 };
 
                 int result = InitializeAirohaSDKEx(init_dongle_param);
@@ -319,10 +319,10 @@ namespace WeldeLor
                     return false;
                 }
             }
-            catch (Exception sDll)
+            catch (Exception ex)
             {
-                Console.WriteLine(sDll.Message);
-                gLog.Error(sDll.StackTrace);
+                Console.WriteLine(ex.Message);
+                gLog.Error(ex.StackTrace);
                 return false;
             }
         }
@@ -348,8 +348,8 @@ namespace WeldeLor
                 };
 
                 // The delegate is kept in the field for the life of the native session.
-                render = updateHeadsetResult;
-                init_headset_param.result_cb = render;
+                resultCallback = updateHeadsetResult;
+                init_headset_param.result_cb = resultCallback;
 
                 int result = InitializeAirohaSDKEx(init_headset_param);
 
@@ -369,10 +369,10 @@ namespace WeldeLor
                     return false;
                 }
             }
-            catch (Exception sDll)
+            catch (Exception ex)
             {
-                Console.WriteLine(sDll.Message);
-                gLog.Error(sDll.StackTrace);
+                Console.WriteLine(ex.Message);
+                gLog.Error(ex.StackTrace);
                 return false;
             }
         }
@@ -517,9 +517,9 @@ namespace WeldeLor
                     }
                 }
             }
-            catch (Exception sDll)
+            catch (Exception ex)
             {
-                Console.WriteLine(sDll.Message);
+                Console.WriteLine(ex.Message);
             }
 
             mMsgProcessThread = null;
@@ -825,9 +825,9 @@ namespace WeldeLor
                         });
                     }
                     // The abort from stopMsgThread stops the pump; it is no failure of the update.
-                    catch (Exception sDll) when (!(sDll is ThreadAbortException))
+                    catch (Exception ex) when (!(ex is ThreadAbortException))
                     {
-                        Console.WriteLine(sDll.Message);
+                        Console.WriteLine(ex.Message);
                         OnRetry();
                     }
                 }
