@@ -1372,7 +1372,7 @@ namespace WeldeLor
                     // The calls must keep this order: battery level, target, file path, then start
                     // of transfer.
                     SetBatteryLevelEx(dongle_conn_handle, 20);
-                    SetTargetDeviceEx(dongle_conn_handle, 0);
+                    SetTargetDeviceEx(dongle_conn_handle, (byte)AirohaCmdRecipient.LOCAL);
                     SetDfuAgentFilepathEx(dongle_conn_handle, dongle_fw_file_path);
                     StartDataTransferEx(dongle_conn_handle);
                     gLog.Info("Start Dongle FW Update-->SetBatteryLevelEx(dongle_conn_handle, 20)-->SetTargetDeviceEx(dongle_conn_handle, (byte)AirohaCmdRecipient.LOCAL)-->SetDfuAgentFilepathEx(dongle_conn_handle, dongle_fw_file_path)-->StartDataTransferEx(dongle_conn_handle).");
@@ -1384,7 +1384,7 @@ namespace WeldeLor
                 if (bRet)
                 {
                     SetBatteryLevelEx(headset_conn_handle, 20);
-                    SetTargetDeviceEx(headset_conn_handle, 0);
+                    SetTargetDeviceEx(headset_conn_handle, (byte)AirohaCmdRecipient.LOCAL);
                     SetDfuAgentFilepathEx(headset_conn_handle, headset_fw_file_path);
                     StartDataTransferEx(headset_conn_handle);
                     gLog.Info("Start Headset FW Update-->SetBatteryLevelEx(headset_conn_handle, 20)-->SetTargetDeviceEx(headset_conn_handle, (byte)AirohaCmdRecipient.LOCAL)-->SetDfuAgentFilepathEx(headset_conn_handle, headset_fw_file_path)-->StartDataTransferEx(headset_conn_handle).");
