@@ -30,4 +30,4 @@ namespace MelriZa
             HaveBT(ref havebt, ref bton, ref supportble);
         }
     }
-};
+}

@@ -158,4 +158,4 @@ namespace MelriZa
                 fi.Delete();
         }
     }
-};
+}

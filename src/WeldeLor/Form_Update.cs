@@ -821,7 +821,7 @@ namespace WeldeLor
 
                                 default:
                                     break;
-                            };
+                            }
                         });
                     }
                     // The abort from stopMsgThread stops the pump; it is no failure of the update.
